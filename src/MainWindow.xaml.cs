@@ -16,9 +16,9 @@ namespace PatientManager
 {
     public partial class MainWindow : Window
     {
-        private readonly PatientManagerContext _context;
-        private readonly AuthentificationService _authentificationService;
-        public readonly LicenceService _licenceService;
+        private PatientManagerContext _context;
+        private AuthentificationService _authentificationService;
+        public LicenceService _licenceService;
 
         /// <summary>
         /// Startup order: open the database, start the update check, stop if there is no context,
@@ -56,7 +56,15 @@ namespace PatientManager
                 licenceView.LicenceEnregistree += (s, e) =>
                 {
                     MettreAJourHeader();
-                    MigrerVersBaseChiffree();
+                    // The keyless context can no longer read the encrypted file, so the services
+                    // move to the new context. On failure the current one is kept.
+                    var contexteChiffre = MigrerVersBaseChiffree();
+                    if (contexteChiffre != null)
+                    {
+                        _context = contexteChiffre;
+                        _authentificationService = new AuthentificationService(_context);
+                        _licenceService = new LicenceService(_context);
+                    }
                     AfficherConnexion();
                 };
                 MainFrame.Navigate(licenceView);
@@ -371,6 +379,7 @@ namespace PatientManager
             // The object initializer runs after the view's constructor, so this view model, which
             // has the add handler attached, replaces the one the constructor set.
             var rechercheView = new RecherchePatientView(_context) { DataContext = rechercheViewModel };
+            rechercheView.PatientSelectionne += AfficherEditionPatient;
             MainFrame.Navigate(rechercheView);
         }
 

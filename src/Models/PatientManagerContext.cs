@@ -123,7 +123,7 @@ namespace PatientManager.Models
                     Nom = "Admin",
                     Prenom = "System",
                     NomUtilisateur = "admin",
-                    MotDePasse = "AQAAAAEAACcQAAAAEP+DQJ6gJxPgYaKZQhveEV5CQMszQlGbUcqiV9kLn0EwLWMWe3Ecp32jDNdaKZmzfQ==",
+                    MotDePasse = "AQAAAAIAAYagAAAAEDqt/wH3oDSmZaezaQJedFggXdV8v8T5x5h98PKo2DINGjyC0SuN59kDsvd7JroYCw==",
                     Role = "Admin",
                     EstActif = true,
                     DateCreation = new DateTime(2025, 1, 1)

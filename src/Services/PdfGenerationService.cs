@@ -46,12 +46,12 @@ namespace PatientManager.Services
                     : BaseFont.CreateFont(BaseFont.HELVETICA, BaseFont.CP1252, BaseFont.EMBEDDED);
 
                 // Polices principales
-                Font titleFont = new Font(baseFont, 18, Font.BOLD, BaseColor.DARK_GRAY);
-                Font headerFont = new Font(baseFont, 14, Font.BOLD, BaseColor.WHITE);
-                Font sectionFont = new Font(baseFont, 12, Font.BOLD, BaseColor.DARK_GRAY);
-                Font normalFont = new Font(baseFont, 10, Font.NORMAL, BaseColor.BLACK);
-                Font boldFont = new Font(baseFont, 10, Font.BOLD, BaseColor.BLACK);
-                Font smallFont = new Font(baseFont, 8, Font.NORMAL, BaseColor.GRAY);
+                Font titleFont = new Font(baseFont, 18, Font.BOLD, BaseColor.DarkGray);
+                Font headerFont = new Font(baseFont, 14, Font.BOLD, BaseColor.White);
+                Font sectionFont = new Font(baseFont, 12, Font.BOLD, BaseColor.DarkGray);
+                Font normalFont = new Font(baseFont, 10, Font.NORMAL, BaseColor.Black);
+                Font boldFont = new Font(baseFont, 10, Font.BOLD, BaseColor.Black);
+                Font smallFont = new Font(baseFont, 8, Font.NORMAL, BaseColor.Gray);
 
                 // En-tête
                 PdfPTable headerTable = new PdfPTable(2);
@@ -254,7 +254,7 @@ namespace PatientManager.Services
             {
                 // Only NullReferenceException is swallowed here. Any other exception propagates to
                 // the caller.
-                iTextSharp.text.Version iTextSharpVersion = iTextSharp.text.Version.GetInstance();
+                string iTextSharpVersion = PdfDocument.Version;
                 Console.WriteLine($"iTextSharp version: {iTextSharpVersion}");
             }
             catch (NullReferenceException)

@@ -2,6 +2,7 @@ using System;
 using System.Windows.Input;
 using PatientManager.Services;
 using PatientManager.Models;
+using PatientManager.Commands;
 
 namespace PatientManager.ViewModels
 {

@@ -9,6 +9,7 @@ using System.Windows;
 using System.Windows.Input;
 using PatientManager.Models;
 using PatientManager.Services;
+using PatientManager.Commands;
 
 namespace PatientManager.ViewModels
 {

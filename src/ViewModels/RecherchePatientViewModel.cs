@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Input;
 using Microsoft.EntityFrameworkCore; 
+using PatientManager.Commands;
 
 namespace PatientManager.ViewModels
 {
