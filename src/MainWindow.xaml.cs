@@ -186,12 +186,14 @@ namespace PatientManager
         /// <summary>
         /// Rebuilds the database file in this order: back it up, read it through a keyless
         /// connection, delete it with its -shm/-wal companions, create a new one with the default
-        /// context, copy the rows and save. On failure it restores the backup and returns null.
+        /// context, copy the rows from the backup and save. On failure it restores the backup and
+        /// returns null.
         /// </summary>
         private PatientManagerContext MigrerVersBaseChiffree()
         {
             var cheminBase = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "patientmanager.db");
             var cheminSauvegarde = cheminBase + ".backup";
+            PatientManagerContext nouveauContexte = null;
 
             try
             {
@@ -228,14 +230,15 @@ namespace PatientManager
                 File.Delete(cheminBase + "-shm");
                 File.Delete(cheminBase + "-wal");
 
-                var nouveauContexte = new PatientManagerContext();
+                nouveauContexte = new PatientManagerContext();
                 nouveauContexte.Database.EnsureCreated();
 
-                using (var source = new PatientManagerContext(optionsBuilder.Options))
+                // The old rows are read from the backup: the original file is now the new one.
+                using (var source = new PatientManagerContext(new DbContextOptionsBuilder<PatientManagerContext>().UseSqlite("Data Source=" + cheminSauvegarde).Options))
                 {
                     var licences = source.Licences.ToList();
                     var utilisateurs = source.Utilisateurs.ToList();
-                    var patients = source.Patients.ToList();
+                    var patients = source.Patients.Include(p => p.Consultations).ToList();
 
                     foreach (var entree in nouveauContexte.ChangeTracker.Entries())
                     {
@@ -244,7 +247,7 @@ namespace PatientManager
 
                     // Id 1 is left out for licences and users. If the new database already holds a
                     // row with that key, adding it again would make SaveChanges fail. Patients are
-                    // copied whole.
+                    // copied whole, with their consultations.
                     foreach (var licence in licences.Where(l => l.Id != 1))
                     {
                         nouveauContexte.Licences.Add(licence);
@@ -268,8 +271,11 @@ namespace PatientManager
             }
             catch (Exception ex)
             {
-                // The restore is best effort. A failed copy is ignored, and the error message is
-                // still shown.
+                // The new context and its pooled connections are released first, so the restore
+                // can overwrite the file. The restore is best effort. A failed copy is ignored,
+                // and the error message is still shown.
+                nouveauContexte?.Dispose();
+                SqliteConnection.ClearAllPools();
                 if (File.Exists(cheminSauvegarde))
                 {
                     try

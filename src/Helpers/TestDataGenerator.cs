@@ -55,8 +55,6 @@ namespace PatientManager.Helpers
                     if (count <= 5) // Afficher les 5 premiers
                     {
                         Console.WriteLine($"Patient {patient.NomComplet}:");
-                        // The cardio dictionary has no antecedents keys, so for men these two
-                        // lines print empty values.
                         Console.WriteLine($"  Médicaux: {donneesSpe.GetValueOrDefault("antecedents_medicaux")}");
                         Console.WriteLine($"  Chirurgicaux: {donneesSpe.GetValueOrDefault("antecedents_chirurgicaux")}");
                     }
@@ -84,6 +82,10 @@ namespace PatientManager.Helpers
 
             // Fréquence cardiaque : 55-100 bpm
             donnees["frequence_cardiaque"] = random.Next(55, 101).ToString();
+
+            // Antécédents cardiovasculaires
+            donnees["antecedents_medicaux"] = GenererAntecedentsMedicaux(age, random, "cardio");
+            donnees["antecedents_chirurgicaux"] = GenererAntecedentsChirurgicaux(age, random, "cardio");
             return donnees;
         }
 

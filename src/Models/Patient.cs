@@ -61,7 +61,7 @@ namespace PatientManager.Models
         /// <summary>
         /// Propriété calculée : Âge du patient
         /// </summary>
-        public int Age => DateTime.Now.Year - DateNaissance.Year - (DateTime.Now.DayOfYear < DateNaissance.DayOfYear ? 1 : 0);
+        public int Age => DateTime.Now.Year - DateNaissance.Year - (DateTime.Now.Date < DateNaissance.Date.AddYears(DateTime.Now.Year - DateNaissance.Year) ? 1 : 0);
         
         /// <summary>
         /// Sexe du patient (option pour correspondre à la table)

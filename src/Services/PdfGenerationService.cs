@@ -26,6 +26,9 @@ namespace PatientManager.Services
             // from the version lookup escapes without the French wrapper.
             InitializeiTextSharp();
 
+            // Held here so the file is released even when an error stops the report before
+            // document.Close().
+            System.IO.FileStream flux = null;
             try
             {
                 // A4 is 595 by 842 points. With 50-point margins on every side, tables at 100%
@@ -33,7 +36,7 @@ namespace PatientManager.Services
                 PdfDocument document = new PdfDocument(PageSize.A4, 50, 50, 50, 50);
                 // The writer must be attached before Open, or nothing added to the document
                 // reaches the file.
-                PdfWriter.GetInstance(document, new System.IO.FileStream(filePath, System.IO.FileMode.Create));
+                PdfWriter.GetInstance(document, flux = new System.IO.FileStream(filePath, System.IO.FileMode.Create));
                 document.Open();
 
                 // Configuration des polices pour supporter les accents
@@ -241,6 +244,10 @@ namespace PatientManager.Services
                 // Only the message is prefixed. The stack and type of the original failure stay on
                 // InnerException.
                 throw new Exception($"Erreur lors de la génération du PDF : {ex.Message}", ex);
+            }
+            finally
+            {
+                flux?.Dispose();
             }
         }
 

@@ -68,10 +68,10 @@ namespace PatientManager.ViewModels
             set
             {
                 // Désabonner l'ancienne consultation
-                if (_consultationSelectionnee != null)
+                if (_consultationSelectionnee != null && !Equals(_consultationSelectionnee, value))
                 {
-                    // The old consultation is unsubscribed first so its validation changes no
-                    // longer trigger saves through this view model.
+                    // The old consultation is unsubscribed first when it is replaced, so its
+                    // validation changes no longer trigger saves through this view model.
                     _consultationSelectionnee.PropertyChanged -= Consultation_PropertyChanged;
                 }
 
@@ -202,9 +202,11 @@ namespace PatientManager.ViewModels
         private void ChargerChampsSpecialite()
         {
             // The collection is replaced on each call, which drops the previous field view models
-            // and their handlers. TitreZoneSpecialite is not reset on the early returns below, so
-            // it keeps its last value.
+            // and their handlers. The title and HasChampsDynamiques are reset here too, so the
+            // early returns below leave no stale specialty panel.
             ChampsDynamiques = new ObservableCollection<ChampViewModel>();
+            TitreZoneSpecialite = null;
+            OnPropertyChanged(nameof(HasChampsDynamiques));
 
             string specialiteCode = DeterminerSpecialite();
             // Without a licensed specialty option the field list stays empty.

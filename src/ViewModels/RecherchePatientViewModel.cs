@@ -98,7 +98,7 @@ namespace PatientManager.ViewModels
                    !string.IsNullOrWhiteSpace(TelephoneRecherche) ||
                    !string.IsNullOrWhiteSpace(NumeroSecuriteSocialeRecherche) ||
                    DateNaissanceRecherche.HasValue ||
-                   !string.IsNullOrEmpty(DiagnosticRecherche);
+                   !string.IsNullOrWhiteSpace(DiagnosticRecherche);
         }
 
         private void ExecuterRecherche()

@@ -424,7 +424,7 @@ namespace PatientManager.ViewModels
         private string FormatLibelleDynamique(string champCode)
         {
             // Convertir "poids_moyen" en "Poids Moyen"
-            return string.Join(" ", champCode.Replace('_', ' ').Replace('-', ' ').ToLower().Split(' ')
+            return string.Join(" ", champCode.Replace('_', ' ').Replace('-', ' ').ToLower().Split(' ', StringSplitOptions.RemoveEmptyEntries)
                 .Select(word => char.ToUpper(word[0]) + word.Substring(1)));
         }
         private void CalculerStatsAgePremiersRegles(List<object> donneesPatients)
@@ -665,12 +665,12 @@ namespace PatientManager.ViewModels
                     };
                 }
 
-                // Compter les patients avec ce champ rempli
+                // Compter les patients avec ce champ rempli (ni vide ni "Aucun", comme valeurs)
                 int patientsAvecChamp = donneesPatients.Count(x =>
                 {
                     dynamic dynObj = x;
                     var donnees = (Dictionary<string, string>)dynObj.Donnees;
-                    return donnees.ContainsKey(champCode);
+                    return donnees.TryGetValue(champCode, out var v) && !string.IsNullOrWhiteSpace(v) && v != "Aucun";
                 });
 
                 // TotalPatients is at least 1 here because CalculerStatistiques returns early on

@@ -129,6 +129,14 @@ namespace PatientManager.Tests
                 Assert.Null(consultation.DateValidation);
                 Assert.Null(consultation.ValidePar);
             }
+
+            // Resélectionnée, la même consultation reste suivie : la validation posée sur elle s'enregistre.
+            viewModel.ConsultationSelectionnee = viewModel.ConsultationSelectionnee;
+            viewModel.ConsultationSelectionnee.EstValidee = true;
+            using (var relecture = BaseDeTest.Ouvrir(context.Database.GetDbConnection().DataSource))
+            {
+                Assert.True(relecture.Consultations.Single().EstValidee);
+            }
             CurrentUser.Instance.User = null;
         }
     }

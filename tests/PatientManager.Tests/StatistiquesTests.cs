@@ -79,7 +79,9 @@ namespace PatientManager.Tests
             Assert.Equal(donnees.Count(d => d.GetValueOrDefault("menopausee") == "true"), menopause.Distribution[0].Nombre);
 
             Assert.Equal("ANTÉCÉDENTS MÉDICAUX", viewModel.AntecedentsMedicaux.Titre);
-            Assert.EndsWith("patients avec antécédents", viewModel.AntecedentsMedicaux.SousTitre.Split(" (")[0]);
+            // « Aucun » et les valeurs vides ne comptent pas comme antécédents.
+            var avecAntecedents = donnees.Count(d => !string.IsNullOrWhiteSpace(d.GetValueOrDefault("antecedents_medicaux")) && d["antecedents_medicaux"] != "Aucun");
+            Assert.Equal($"{avecAntecedents} patients avec antécédents", viewModel.AntecedentsMedicaux.SousTitre.Split(" (")[0]);
             Assert.Equal("ANTÉCÉDENTS CHIRURGICAUX", viewModel.AntecedentsChirurgicaux.Titre);
 
             var inconnu = new StatistiquesMetierViewModel(context, "INCONNU");
