@@ -665,13 +665,9 @@ namespace PatientManager.ViewModels
                     };
                 }
 
-                // Compter les patients avec ce champ rempli (ni vide ni "Aucun", comme valeurs)
-                int patientsAvecChamp = donneesPatients.Count(x =>
-                {
-                    dynamic dynObj = x;
-                    var donnees = (Dictionary<string, string>)dynObj.Donnees;
-                    return donnees.TryGetValue(champCode, out var v) && !string.IsNullOrWhiteSpace(v) && v != "Aucun";
-                });
+                // Compter les patients avec ce champ rempli : valeurs en tient une par patient,
+                // sans les vides ni "Aucun"
+                int patientsAvecChamp = valeurs.Count;
 
                 // TotalPatients is at least 1 here because CalculerStatistiques returns early on
                 // zero. Example: 10 of 40 patients gives 25%.
