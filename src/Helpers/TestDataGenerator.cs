@@ -295,10 +295,10 @@ namespace PatientManager.Helpers
                 if (random.Next(100) < 90)
                 {
                     // 90% entre 11 et 14 ans
-                    int[] agesCOmmuns = { 11, 12, 12, 13, 13, 14 };
+                    int[] agesCommuns = { 11, 12, 12, 13, 13, 14 };
                     // 12 and 13 appear twice, so each has a 2/6 chance, against 1/6 for 11 and for
                     // 14.
-                    ageRegles = agesCOmmuns[random.Next(agesCOmmuns.Length)];
+                    ageRegles = agesCommuns[random.Next(agesCommuns.Length)];
                 }
                 else
                 {
@@ -415,10 +415,10 @@ namespace PatientManager.Helpers
                 };
 
                 // Probabilité : 2% par année d'âge, plafonnée à 80%
-                int probabilitePlus40 = Math.Min(age * 2, 80);
+                int probabilite = Math.Min(age * 2, 80);
                 // Chance is min(age * 2, 80) percent. Age 25 gives 50%; age 40 and above gives
                 // 80%.
-                if (random.Next(100) < probabilitePlus40)
+                if (random.Next(100) < probabilite)
                 {
                     // One or two draws. Two identical interventions collapse into one through
                     // Distinct.
