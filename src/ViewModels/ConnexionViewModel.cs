@@ -74,15 +74,15 @@ namespace PatientManager.ViewModels
         {
             // The parameter must be the password as a string. Any other type gives null, which
             // keeps the button disabled.
-            var passwordBox = parameter as string;
+            var motDePasse = parameter as string;
             // Le bouton est cliquable seulement si le nom et le mot de passe sont remplis
-            return !string.IsNullOrEmpty(NomUtilisateur) && !string.IsNullOrEmpty(passwordBox);
+            return !string.IsNullOrEmpty(NomUtilisateur) && !string.IsNullOrEmpty(motDePasse);
         }
 
         // Logique de la commande ConnexionCommand (action de clic)
         private void ExecuterConnexion(object parameter)
         {
-            var passwordBox = parameter as string;
+            var motDePasse = parameter as string;
 
             // The licence is checked again on each click because the constructor check runs only
             // once, when the screen opens.
@@ -93,7 +93,7 @@ namespace PatientManager.ViewModels
             }
 
             // 1. Appel au service d'authentification
-            var utilisateur = _authentificationService.Authentifier(NomUtilisateur, passwordBox);
+            var utilisateur = _authentificationService.Authentifier(NomUtilisateur, motDePasse);
 
             if (utilisateur != null)
             {
