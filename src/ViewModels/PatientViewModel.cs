@@ -232,7 +232,6 @@ namespace PatientManager.ViewModels
                 // A null code becomes an empty string. Trimming makes the key match the trimmed
                 // keys from ChargerValeursPatient.
                 var champKey = (champ.Code ?? "").Trim();
-                valeursExistantes.TryGetValue(champKey, out var valeurActuelle);
 
                 var champVM = new ChampViewModel
                 {

@@ -220,9 +220,8 @@ namespace PatientManager.ViewModels
                 var autresChamps = new List<string>();
                 var champsAntecedents = new List<string>();
 
-                foreach (var kv in clesUniques)
+                foreach (var champCode in clesUniques)
                 {
-                    var champCode = kv;
                     // The first-period key is excluded here so it is not counted a second time
                     // among the other fields or the history fields.
                     if (champCode == champAgePremiersReglesKey) continue; // Déjà traité

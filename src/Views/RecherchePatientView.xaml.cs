@@ -18,9 +18,7 @@ namespace PatientManager.Views
         {
             InitializeComponent();
 
-            var vm = new RecherchePatientViewModel(context);
-
-            DataContext = vm;
+            DataContext = new RecherchePatientViewModel(context);
         }
 
         /// <summary>
