@@ -10,7 +10,7 @@ namespace PatientManager.Views
         {
             // Any non-bool value, null included, counts as false. The parameter "Inverse" flips
             // the result and is matched case-sensitively.
-            bool isVisible = value is bool && (bool)value;
+            bool isVisible = value is bool estVrai && estVrai;
             
             if (parameter?.ToString() == "Inverse")
             {
@@ -23,7 +23,7 @@ namespace PatientManager.Views
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             // Visible maps to true and anything else to false. The parameter is not read.
-            return value is Visibility && (Visibility)value == Visibility.Visible;
+            return value is Visibility visibilite && visibilite == Visibility.Visible;
         }
     }
 }
