@@ -4,9 +4,6 @@ using PatientManager.ViewModels;
 using System;
 using System.Linq;
 using PdfDocument = iTextSharp.text.Document;
-using PdfPCell = iTextSharp.text.pdf.PdfPCell;
-using PdfPTable = iTextSharp.text.pdf.PdfPTable;
-using PdfWriter = iTextSharp.text.pdf.PdfWriter;
 
 namespace PatientManager.Services
 {
