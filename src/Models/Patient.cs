@@ -6,8 +6,8 @@ namespace PatientManager.Models
 {
     /// <summary>
     /// Patient record. NomComplet and Age have no setter, so EF does not map them to columns. Age
-    /// subtracts one year while today's day of year is before the birth day of year. Born on day 69
-    /// of 1990 and checked on day 60 of 2025, it gives 2025 - 1990 - 1 = 34.
+    /// subtracts one year while this year's birthday is still to come. Born on 10 March 1990 and
+    /// checked on 1 March 2025, it gives 2025 - 1990 - 1 = 34.
     /// </summary>
     public class Patient
     {
